@@ -1,10 +1,7 @@
 using System;
 using System.Linq;
 using System.Windows.Forms;
-using Addison.Business.Lohn.Steuer.SMU_Export;
 using RConnect.Lohn;
-using RConnect.Lohn.BusinessProtocol;
-using RConnect.Lohn.BusinessProtocolCreator;
 
 namespace euBP
 {
