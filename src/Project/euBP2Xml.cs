@@ -665,7 +665,7 @@ namespace euBP
 
                 foreach (var warning in warnings)
                 {
-                    ProtokollError(firmNr, name, version.GetBetriebsnummer(), warning, true);
+                    ProtokollError(firmNr, name, version.GetBetriebsnummer(), warning, false);
                 }
 
                 sb.Append(eUBPLohnarten.Count.ToString().Left(3).PadLeft(3, '0'));

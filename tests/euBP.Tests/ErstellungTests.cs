@@ -92,6 +92,21 @@ namespace euBP.Tests
         }
 
         [Fact]
+        public void Protokolle_FehlerInFehlerDatWarnungenInWarningDat()
+        {
+            string ausgabe = Export(Personal(100, Version("", Gehalt, Gehalt,
+                XElement.Parse("<Lohnart Nummer='9000' Name='Sachbezug' Herkunft='1' Gesamtbetrag='50' />"))));
+
+            string fehler = Lesen(ausgabe, "fehler.dat");
+            string warnungen = Lesen(ausgabe, "warning.dat");
+            Assert.Contains("Mandant 1 Werk Nord (Betriebsnummer 11111111): ", fehler);
+            Assert.Contains("9000 Sachbezug", fehler);
+            Assert.DoesNotContain("1000", fehler);
+            Assert.Contains("1000 Gehalt", warnungen);
+            Assert.DoesNotContain("9000", warnungen);
+        }
+
+        [Fact]
         public void FehlenderAusgabeordner_WirftDenFehlerDenProgramAbfaengt()
         {
             string ordner = Path.Combine(Path.GetTempPath(), "euBP-" + Guid.NewGuid());
