@@ -27,15 +27,22 @@ namespace euBP.Tests
             return new XElement("Personal", new XAttribute("Nummer", nummer), new XAttribute("LaufendeNummer", 1), new XAttribute("RvVersNr", "12010180M001"), versionen);
         }
 
-        /// <summary>Schreibt die Datenbank und startet euBP wie von der Kommandozeile; gibt den Ausgabeordner zurück.</summary>
-        private static string Export(params XElement[] personal)
+        /// <summary>Schreibt die Datenbank Lohn.xml des Mandanten 1 in einen neuen Ordner und gibt ihn zurück.</summary>
+        private static string Datenbank(params XElement[] personal)
         {
             string ordner = Path.Combine(Path.GetTempPath(), "euBP-" + Guid.NewGuid());
-            string ausgabe = Path.Combine(ordner, "aus");
-            Directory.CreateDirectory(ausgabe);
+            Directory.CreateDirectory(ordner);
             new XElement("Lohn", new XElement("Firma", new XAttribute("FirmNr", 1), new XAttribute("Name", "Test GmbH"),
                 XElement.Parse("<Betrieb InterneNr='1' Name='Werk Nord' />"), XElement.Parse("<Betrieb InterneNr='2' Name='Werk Sued' />"), personal))
                 .Save(Path.Combine(ordner, "Lohn.xml"));
+            return ordner;
+        }
+
+        /// <summary>Startet euBP wie von der Kommandozeile auf der Datenbank; gibt den Ausgabeordner zurück.</summary>
+        private static string Export(params XElement[] personal)
+        {
+            string ordner = Datenbank(personal);
+            string ausgabe = Directory.CreateDirectory(Path.Combine(ordner, "aus")).FullName;
             typeof(Erstellung).Assembly.EntryPoint.Invoke(null, new object[] { new[] { ordner, "Lohn", "1", "0;9", "2022-01-01", "2022-03-01", ausgabe, "11111111;22222222" } });
             return ausgabe;
         }
@@ -109,9 +116,7 @@ namespace euBP.Tests
         [Fact]
         public void FehlenderAusgabeordner_WirftDenFehlerDenProgramAbfaengt()
         {
-            string ordner = Path.Combine(Path.GetTempPath(), "euBP-" + Guid.NewGuid());
-            Directory.CreateDirectory(ordner);
-            new XElement("Lohn", new XElement("Firma", new XAttribute("FirmNr", 1), Personal(100, Version("")))).Save(Path.Combine(ordner, "Lohn.xml"));
+            string ordner = Datenbank(Personal(100, Version("")));
 
             Assert.Throws<DirectoryNotFoundException>(() => new Erstellung(ordner, "Lohn", Path.Combine(ordner, "fehlt"), 1, 0, 9,
                 new DateTime(2022, 1, 1), new DateTime(2022, 1, 1), new List<string> { "11111111" }));
