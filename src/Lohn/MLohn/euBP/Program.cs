@@ -11,25 +11,24 @@ namespace euBP
         {
             if (args.Length == 8)
             {
-                string firma = args[0].ToString();
-                string latPlugIn = args[1].ToString();
-                uint personalnummer = uint.Parse(args[2].ToString());
-                string[] monat = args[3].Split(';');
-                int jahr = int.Parse(monat[0]);
-                int monattz = int.Parse(monat[1]);
-                DateTime beginn = DateTime.Parse(args[4].ToString());
-                DateTime ende = DateTime.Parse(args[5].ToString());
-                string abrechnungsArt = args[6].ToString();
-                var kennzeichen = args[7].Split(';').ToList();
+                string logic = args[0];
+                string nameDb = args[1];
+                uint firmNr = uint.Parse(args[2]);
+                string[] personalBereich = args[3].Split(';');
+                int anMin = int.Parse(personalBereich[0]);
+                int anMax = int.Parse(personalBereich[1]);
+                DateTime beginn = DateTime.Parse(args[4]);
+                DateTime ende = DateTime.Parse(args[5]);
+                string euBPBasePath = args[6];
+                var betriebsnummern = args[7].Split(';').ToList();
 
-                Erstellung Berechnung;
                 try
                 {
-                    Berechnung = new Erstellung(firma, latPlugIn, abrechnungsArt,personalnummer, jahr, monattz, beginn, ende, kennzeichen);
+                    new Erstellung(logic, nameDb, euBPBasePath, firmNr, anMin, anMax, beginn, ende, betriebsnummern);
                 }
                 catch (Exception ex)
                 {
-                    System.Windows.Forms.MessageBox.Show(ex.Message + args[3].ToString());
+                    MessageBox.Show(ex.Message + args[3]);
                 }
             }
         }
