@@ -80,13 +80,13 @@ namespace euBP
 
                         var personalliste = oLohnFirma.GetPersonalListe();
                         IPersonal oPersonal = personalliste.GetAt(AnMin);
-                        for (int AusgABMin = AnMin; (oPersonal != null && AusgABMin <= AnMax);)
+                        for (int an = AnMin; (oPersonal != null && an <= AnMax);)
                         {
                             // Key (String aus Mandantennummer+"-"+Mandantenname) , Value (Liste mit Lohnart-Strings)
                             Dictionary<string, List<string>> dictDSLA = new Dictionary<string, List<string>>();
                             Dictionary<string, List<string>> dictDSAN = new Dictionary<string, List<string>>();
                             string sSvMerkBack = string.Empty;
-                            string sk = string.Empty;
+                            string sKnappschaftCompare = string.Empty;
                             for (DateTime dt = von; dt <= bis; dt = dt.AddMonths(1))
                             {
                                 var versionen = oPersonal.GetVersionen(dt);
@@ -170,7 +170,7 @@ namespace euBP
                                                     if ((sSvMerkBack != mandant_NEU) || (i == versionen.Count - 1))
                                                     {
                                                         //Fixen String erstellen
-                                                        string sAN = ErzeugeDSAN(oPV, oPersonal, ref sk, firmNr, sName);
+                                                        string sAN = ErzeugeDSAN(oPV, oPersonal, ref sKnappschaftCompare, firmNr, sName);
 
                                                         if (!dictDSAN.ContainsKey(s))
                                                         {
@@ -269,7 +269,7 @@ namespace euBP
 
                             oPersonal.Dispose();
 
-                            if (++AusgABMin <= AnMax)
+                            if (++an <= AnMax)
                             {
                                 oPersonal = personalliste.GetNext();
                             }
