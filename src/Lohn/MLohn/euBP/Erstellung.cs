@@ -131,10 +131,8 @@ namespace euBP
                                         {
                                             if (oPV.GetLohnBewegungenCount(oPV.AbrechnungsMonat) > 0 && oPV.GetPersonengruppe() != 998)
                                             {
-                                                string s = string.Empty;
-                                                string sName = string.Empty;
-                                                s = oLohnFirma.GetFirmNr().ToString();
-                                                sName = oLohnFirma.GetName();
+                                                string s = oLohnFirma.GetFirmNr().ToString();
+                                                string sName = oLohnFirma.GetName();
                                                 using (ILohnBetrieb oBetrieb = oPV.GetBetrieb())
                                                 {
                                                     if (oBetrieb != null)
@@ -150,8 +148,7 @@ namespace euBP
                                                 if (betriebsnummern.Contains(betrNr))
                                                 {
                                                     // Krankenkassen für den Krankenkassentest sammeln
-                                                    string sKasse;
-                                                    sKasse = oPV.GetKrankenkasse(false, false);
+                                                    string sKasse = oPV.GetKrankenkasse(false, false);
                                                     if (!string.IsNullOrEmpty(sKasse))
                                                     {
                                                         if (!_krankenkassen.ContainsKey(s))
@@ -165,9 +162,7 @@ namespace euBP
                                                     }
 
                                                     //DateiErzeugen DSAN
-                                                    string mandant_NEU = s;
-
-                                                    if ((sSvMerkBack != mandant_NEU) || (i == versionen.Count - 1))
+                                                    if ((sSvMerkBack != s) || (i == versionen.Count - 1))
                                                     {
                                                         //Fixen String erstellen
                                                         string sAN = ErzeugeDSAN(oPV, oPersonal, ref sKnappschaftCompare, firmNr, sName);
@@ -249,7 +244,7 @@ namespace euBP
                                 {
                                     sb.Append("05");
                                 }
-                                sb.Append(DateTime.Now.ToString("yyyyMMddHHmmssFFF").PadRight(17, '0').PadRight(17, '0'));
+                                sb.Append(DateTime.Now.ToString("yyyyMMddHHmmssFFF").PadRight(17, '0'));
                                 sb.Append("0");
                                 sb.Append("0");
                                 sb.Append(x.Key.Left(100).PadRight(100, ' '));
@@ -395,7 +390,7 @@ namespace euBP
             sb.Append(version.GetKirchensteuerpflicht() ? "J" : "N");
             sb.Append(GetWert(version.GetKinderfreibetrag(), 1, 3, false));
             sb.Append(GetWert(version.GetSteuerfreibetrag(), 2, 10, false));
-            sb.Append(version.GetTaetigkeit().Left(25).PadRight(25, ' ').Replace("õ", "ä").Replace("³", "ü").Replace("¯", "ß").Replace((char)160, (char)32));
+            sb.Append(version.GetTaetigkeit().Left(25).PadRight(25, ' ').Replace("õ", "ä").Replace("³", "ü").Replace("¯", "ß").Replace('\u00A0', ' '));
             sb.Append(version.GetTaetigkeitsschluessel().Left(9).PadRight(9, ' '));
             sb.Append(version.GetPersonengruppe().ToString().Left(3).PadLeft(3, '0'));
             sb.Append(version.GetBeitragsgruppeKV().ToString().Left(1).PadLeft(1, '0'));
@@ -543,8 +538,7 @@ namespace euBP
             sb.Append(version.Abrechnungszeitpunkt.ToString("yyyyMMddHHmmssFFF").PadRight(17, '0'));
             sb.Append("00");
 
-            IPersonalAbrechnung abrechnung;
-            abrechnung = version.GetAbrechnung();
+            IPersonalAbrechnung abrechnung = version.GetAbrechnung();
             if (abrechnung != null)
             {
                 // Einmalzahlung(en) in den Versorgungswerken berücksichtigt
@@ -739,8 +733,7 @@ namespace euBP
                     double dKugKKStd = abrechnung.GetBetrag("KugKKStd");
                     double dWAGStdOhneKK = dWAGStd - dWAGKKStd - dUebKKStd;
                     double dWAGStdMitKK = dKugKKStd + dWAGKKStd + dUebKKStd;
-                    double dKugStdAA = dKugAAStd;
-                    double dStdKaIfSV = dWAGStdOhneKK + dWAGStdMitKK + dKugStdAA;
+                    double dStdKaIfSV = dWAGStdOhneKK + dWAGStdMitKK + dKugAAStd;
 
                     sb.Append(GetWert(dStdKaIfSV, 2, 5, false, true));
                     sb.Append(GetWert(abrechnung.GetBetrag("FiktKVKug") + abrechnung.GetBetrag("FiKVSKUG"), 2, 11, true, true));
